@@ -1,0 +1,4 @@
+namespace VarispeedDemo.SoundTouch
+{
+    enum SoundTouchSettings { UseAaFilter, AaFilterLength, UseQuickSeek, SequenceMs, SeekWindowMs, OverlapMs }
+}
