@@ -1,0 +1,37 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using Xunit;
+
+namespace tests
+{
+    // S1: ixdeVan.exe starts MainProgram, whose WebServer answers on the configured address.
+    public class IxdeVanTests : IDisposable
+    {
+        static readonly string exe = Suite.Exe("005_ixdeVan", "ixdeVan.exe");
+        static readonly string address = ConfigurationManager.OpenExeConfiguration(exe).AppSettings.Settings["WebServerUrl"].Value;
+        readonly Process service = Suite.Start(exe, Suite.NewFolder());
+
+        public void Dispose()
+        {
+            service.Kill();
+            service.WaitForExit();
+        }
+
+        [Fact]
+        public void ServiceRootAnswersWithItsStatus()
+        {
+            var answer = Suite.Get(address);
+            Assert.Equal(200, answer.Item1);
+            Assert.Equal("{\"Status\":\"Running\"}", answer.Item2);
+        }
+
+        [Fact]
+        public void UnknownPathAnswersWithHttpError()
+        {
+            var answer = Suite.Get(address + "no/such/path");
+            Assert.Equal(404, answer.Item1);
+            Assert.Contains("\"ResponseType\":\"Error\",\"Status\":404", answer.Item2);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Threading;
+
+namespace tests
+{
+    // Starts the suite's programs from their own projects' output, each run with its own local
+    // application data folder, as the README starts them.
+    static class Suite
+    {
+        public static string Exe(string folder, string name) =>
+            Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine(folder, "bin")), name);
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "suite-" + Guid.NewGuid());
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static Process Start(string exe, string appData, params string[] args)
+        {
+            var info = new ProcessStartInfo(exe, string.Join(" ", args.Select(a => "\"" + a + "\""))) { UseShellExecute = false };
+            info.EnvironmentVariables["XDG_DATA_HOME"] = appData;
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            return Process.Start(info);
+        }
+
+        // Runs a program to its end; a run that outlives the limit fails the test.
+        public static void Run(string exe, string appData, params string[] args)
+        {
+            using (Process p = Start(exe, appData, args))
+            {
+                if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe + " did not end"); }
+            }
+        }
+
+        // The status and body of a GET, retried while nothing listens yet.
+        public static Tuple<int, string> Get(string url)
+        {
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    using (var response = (HttpWebResponse)WebRequest.Create(url).GetResponse())
+                        return Tuple.Create((int)response.StatusCode, new StreamReader(response.GetResponseStream()).ReadToEnd());
+                }
+                catch (WebException e) when (e.Response is HttpWebResponse r)
+                {
+                    return Tuple.Create((int)r.StatusCode, new StreamReader(r.GetResponseStream()).ReadToEnd());
+                }
+                catch (WebException) when (i < 60)
+                {
+                    Thread.Sleep(500);
+                }
+            }
+        }
+    }
+}
