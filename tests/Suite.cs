@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
+using System.Windows.Forms;
 
 namespace tests
 {
@@ -57,6 +59,33 @@ namespace tests
                     Thread.Sleep(500);
                 }
             }
+        }
+
+        // Runs an action while closing every window it opens, as a user would; gives their titles.
+        public static List<string> ClosingWindows(Action action)
+        {
+            var seen = new List<Form>();
+            bool done = false;
+            var closer = new Thread(() =>
+            {
+                while (!done)
+                {
+                    try
+                    {
+                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !seen.Contains(f)).ToList())
+                        {
+                            seen.Add(form);
+                            form.BeginInvoke(new Action(form.Close));
+                        }
+                    }
+                    catch (InvalidOperationException) { }
+                    Thread.Sleep(100);
+                }
+            });
+            closer.Start();
+            try { action(); }
+            finally { done = true; closer.Join(); }
+            return seen.Select(f => f.Text).ToList();
         }
     }
 }

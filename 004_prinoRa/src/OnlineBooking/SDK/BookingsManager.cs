@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Configuration;
 using System.Text;
 using System.Net;
 using System.Windows.Forms;
@@ -21,9 +22,10 @@ namespace OnlineBooking.SDK
         private static string sdkVersion = "3";
         /// <summary>
         /// All request addresses and the base for resolving the returned page address derive from
-        /// this root; changing it moves both.
+        /// this root, read from the host program's appSettings (BookingServerUrl); changing it
+        /// moves both.
         /// </summary>
-        private static string serverUrl = "https://booking.example";
+        private static string serverUrl = ConfigurationManager.AppSettings["BookingServerUrl"] ?? "https://booking.example";
         /// <summary>
         /// Built once per instance from the static root, so a manager created before the root
         /// changes keeps the old address.
