@@ -120,9 +120,8 @@ namespace evdaVex
                 }
                 else
                 {
-                    // Convert.ToInt32 throws on "True" or "False", so this branch needs a numeric
-                    // args[2].
-                    Is_New = Convert.ToInt32(args[2]);
+                    // args[2] is the new-document number, or True or False for just-open.
+                    Is_New = (args[2] == "True" || args[2] == "False") ? 0 : Convert.ToInt32(args[2]);
                     if (Is_New > 0)
                     {
                         Version = "SkipPlaceHolder";
@@ -334,7 +333,7 @@ namespace evdaVex
 
                 String responeString = "";
                 //Get XML-Placeholders response as a string
-                if (Version != "SkipPlaceHolder" || Is_New <= 0)
+                if (Version != "SkipPlaceHolder" && Is_New <= 0)
                 {
                     if (XML_Path == "")
                     {
@@ -528,12 +527,13 @@ namespace evdaVex
         }
 
         /// <summary>
-        /// The trailing backslash keeps a sibling such as "evdaVexX" from matching "evdaVex".
+        /// The trailing separator keeps a sibling such as "evdaVexX" from matching "evdaVex";
+        /// GetFullPath gives the platform's separator (under Mono, '/').
         /// </summary>
         private static bool IsInsideFolder(string path, string folder)
         {
             string fullPath = Path.GetFullPath(path);
-            string baseDir = Path.GetFullPath(folder).TrimEnd('\\') + "\\";
+            string baseDir = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }
 
