@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -15,6 +16,26 @@ namespace tests
     {
         public static string Exe(string folder, string name) =>
             Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "bin"), Path.Combine(folder, "bin")), name);
+
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
+
+        // The stand-in server on a free port, serving a copy of stubs/samples.
+        public static int StartServer(out string folder, string proxyUser = null, string proxyPassword = null)
+        {
+            folder = NewFolder();
+            foreach (string file in Directory.GetFiles(Path.Combine(Root, "stubs", "samples"), "*", SearchOption.AllDirectories))
+            {
+                string copy = folder + file.Substring(Path.Combine(Root, "stubs", "samples").Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                File.Copy(file, copy);
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            StandInServer.Server.Start(folder, port, proxyUser, proxyPassword);
+            return port;
+        }
 
         public static string NewFolder()
         {

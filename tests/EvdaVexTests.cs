@@ -1,0 +1,106 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Reflection;
+using evdaVex;
+using Xunit;
+
+namespace tests
+{
+    // E1-E5: evdaVex.exe run as the web page starts it, against the stand-in server.
+    public class EvdaVexTests
+    {
+        static readonly int port = Suite.StartServer(out string server, "jdoe", "s3cret");
+        static readonly string exe = Suite.Exe("006_evdaVex", "evdaVex.exe");
+        const string Document = "plugin/temp/Doe_Jane_10000_5f2a9c.doc";
+
+        static string Run(string settingsFile, string settings, params string[] args)
+        {
+            string appData = Suite.NewFolder();
+            if (settingsFile != null)
+            {
+                Directory.CreateDirectory(Path.Combine(appData, "prinoRaSettings"));
+                File.WriteAllText(Path.Combine(appData, "prinoRaSettings", settingsFile), settings);
+            }
+            Suite.Run(exe, appData, args);
+            return Path.Combine(appData, "evdaVex");
+        }
+
+        static object Private(string method, params object[] args) =>
+            typeof(Program).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+
+        [Fact]
+        public void DocumentOpensThroughTheUserProxyWithPlaceholdersFilledAndIsRecorded()
+        {
+            byte[] key = Program.GetPasswordBytes();
+            string config = "<ProxyDetails><ProxyServer>http://localhost:" + port + "</ProxyServer><UserName>jdoe</UserName><Password>"
+                + Program.Encrypt("s3cret", key) + "</Password><VerifyPassword>" + Convert.ToBase64String(key) + "</VerifyPassword></ProxyDetails>";
+            // docs.example is known to the proxy alone.
+            string folder = Run("config.xml", config, "http://docs.example/" + Document, "http://docs.example/", "0");
+            Assert.StartsWith("Patient: Jane Doe\n", File.ReadAllText(Path.Combine(folder, "Doe_Jane_10000.doc")));
+            Assert.True(File.Exists(Path.Combine(folder, "Doe_Jane_10000.xml")));
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(folder, "plugin.sqlite")))
+            {
+                db.Open();
+                Assert.Equal("5f2a9c http://docs.example/ 0", new SQLiteCommand("select token || ' ' || upload_url || ' ' || upload_status from documents", db).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void SkipPlaceHolderOpensTheDocumentAsItIs()
+        {
+            string folder = Run(null, null, "http://localhost:" + port + "/" + Document, "http://localhost:" + port + "/", "SkipPlaceHolder");
+            Assert.StartsWith("Patient: [FirstName] [LastName]", File.ReadAllText(Path.Combine(folder, "Doe_Jane_10000.doc")));
+            Assert.False(File.Exists(Path.Combine(folder, "Doe_Jane_10000.xml")));
+            Assert.Equal("5f2a9c", new Eloquent(Path.Combine(folder, "plugin.sqlite")).getToken1(folder + "\\Doe_Jane_10000.doc"));
+        }
+
+        [Fact]
+        public void JustOpenPutsTheDocumentApartAndRecordsNothing()
+        {
+            string folder = Run(null, null, "http://localhost:" + port + "/" + Document, "http://localhost:" + port + "/", "True");
+            Assert.StartsWith("Patient: Jane Doe", File.ReadAllText(Path.Combine(folder, "Just_Open", "Doe_Jane_10000.doc")));
+            Assert.False(File.Exists(Path.Combine(folder, "plugin.sqlite")));
+            Assert.False(File.Exists(Path.Combine(folder, "Just_Open", "plugin.sqlite")));
+        }
+
+        [Fact]
+        public void BringToFrontShowsThePromptBeforeTheDownload()
+        {
+            string folder = Run("settings.xml", "<Settings><BringToFront>True</BringToFront></Settings>", "http://localhost:" + port + "/" + Document, "http://localhost:" + port + "/", "0");
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Doc_Logs"), "*.txt", SearchOption.AllDirectories)[0]);
+            Assert.InRange(log.IndexOf("Prompt shown"), 0, log.IndexOf("Initialize to Download Document"));
+        }
+
+        [Fact]
+        public void FileNameDropsTheTokenAndMustStayInsideTheFolder()
+        {
+            Assert.Equal("Doe_Jane_10000.doc", Private("getFileURL", "http://h/plugin/temp/Doe_Jane_10000_5f2a9c.doc"));
+            Assert.Equal("O''Neil_Ann_7.doc", Private("getFileURL", "http://h/O'Neil_Ann_7_abc.dochtml"));
+            string folder = Path.Combine(Path.GetTempPath(), "evdaVex");
+            Assert.Equal(true, Private("IsInsideFolder", folder + "\\Doe_Jane_10000.doc", folder));
+            Assert.Equal(false, Private("IsInsideFolder", folder + "\\..\\evil.doc", folder));
+            Assert.Equal(false, Private("IsInsideFolder", folder + "X\\evil.doc", folder));
+        }
+
+        [Fact]
+        public void UploadRecordsAreCleanedOnlyOnceUploaded()
+        {
+            string path = Path.Combine(Suite.NewFolder(), "plugin.sqlite");
+            var store = new Eloquent(path);
+            store.store(new[] { "http://h/temp/Doe_Jane_10000_5f2a9c.doc", "http://h/" }, "C:\\evdaVex\\Doe_Jane_10000.doc");
+            store.cleanRecords("C:\\evdaVex\\Doe_Jane_10000.doc");
+            Assert.Equal("5f2a9c", store.getToken1("C:\\evdaVex\\Doe_Jane_10000.doc"));
+            store.updateStatus("C:\\evdaVex\\Doe_Jane_10000.doc");
+            store.cleanRecords("C:\\evdaVex\\Doe_Jane_10000.doc");
+            Assert.Equal("", store.getToken1("C:\\evdaVex\\Doe_Jane_10000.doc"));
+        }
+
+        [Fact]
+        public void ProxyPasswordDecryptsToWhatWasEncrypted()
+        {
+            byte[] key = Program.GetPasswordBytes();
+            Assert.Equal("s3cret", Program.Decrypt(Program.Encrypt("s3cret", key), key));
+        }
+    }
+}
