@@ -18,6 +18,7 @@ using System.Data;
 using System.Linq;
 using System.Security.Cryptography;
 using Application = System.Windows.Forms.Application;
+using evdaVex;
 namespace dalnoNex
 {
     static class Program
@@ -97,7 +98,9 @@ namespace dalnoNex
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            if (args.Length == 6)
+            // The template layout is told by its LabelTemplate marker; the label layout reads six
+            // arguments, whether or not a seventh follows.
+            if (args.Length == 6 && args[3] == "LabelTemplate")
             {
                 sourceHeader = args[0];
                 url = getFileURL(url = args[1]);
@@ -111,7 +114,7 @@ namespace dalnoNex
                 type = args[4];
             }
             //chk if u r using for label
-            else if (args.Length == 7)
+            else if (args.Length == 6 || args.Length == 7)
             {
                 type = args[0];
                 size = args[1];
