@@ -52,11 +52,14 @@ namespace tests
             return Process.Start(info);
         }
 
-        // Runs a program to its end; a run that outlives the limit fails the test.
-        public static void Run(string exe, string appData, params string[] args)
+        // Runs a program to its end, pressing a key in its window as a user would; a run that
+        // outlives the limit fails the test.
+        public static void Run(string exe, string appData, string[] args, string window = null, string key = null)
         {
             using (Process p = Start(exe, appData, args))
             {
+                if (window != null)
+                    Process.Start("xdotool", "search --sync --name \"^" + window + "$\" key --window %1 " + key).WaitForExit(30000);
                 if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe + " did not end"); }
             }
         }
