@@ -9,14 +9,14 @@ namespace tests
     // D1-D3: dalnoNex.exe run as the web page starts it, against the stand-in server.
     public class DalnoNexTests
     {
-        static readonly int port = Suite.StartServer(out string server);
+        static readonly int port = Suite.StartServer(Suite.NewFolder());
         static readonly string exe = Suite.Exe("002_dalnoNex", "dalnoNex.exe");
         static readonly string labels = "http://localhost:" + port + "/plugin/temp/Labels_Doe_Jane_10000_7c4e1b";
 
         static string PrintLabels(string key)
         {
             string appData = Suite.NewFolder();
-            Suite.Run(exe, appData, new[] { "label", "30x70", "3", "2", labels + ".php", labels + ".doc" }, "Quick Print", key);
+            Suite.Run(exe, appData, new[] { "label", "30x70", "3", "2", labels + ".php", labels + ".doc" }, "Quick Print$", key);
             return Path.Combine(appData, "dalnoNex");
         }
 

@@ -10,7 +10,7 @@ namespace tests
     // E1-E5: evdaVex.exe run as the web page starts it, against the stand-in server.
     public class EvdaVexTests
     {
-        static readonly int port = Suite.StartServer(out string server, "jdoe", "s3cret");
+        static readonly int port = Suite.StartServer(Suite.NewFolder(), "jdoe", "s3cret");
         static readonly string exe = Suite.Exe("006_evdaVex", "evdaVex.exe");
         const string Document = "plugin/temp/Doe_Jane_10000_5f2a9c.doc";
 

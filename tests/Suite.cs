@@ -20,9 +20,8 @@ namespace tests
         public static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", ".."));
 
         // The stand-in server on a free port, serving a copy of stubs/samples.
-        public static int StartServer(out string folder, string proxyUser = null, string proxyPassword = null)
+        public static int StartServer(string folder, string proxyUser = null, string proxyPassword = null)
         {
-            folder = NewFolder();
             foreach (string file in Directory.GetFiles(Path.Combine(Root, "stubs", "samples"), "*", SearchOption.AllDirectories))
             {
                 string copy = folder + file.Substring(Path.Combine(Root, "stubs", "samples").Length);
@@ -52,14 +51,21 @@ namespace tests
             return Process.Start(info);
         }
 
-        // Runs a program to its end, pressing a key in its window as a user would; a run that
-        // outlives the limit fails the test.
-        public static void Run(string exe, string appData, string[] args, string window = null, string key = null)
+        // Waits for a window whose title starts with the given text, then presses its keys one
+        // after another, as a user would.
+        public static void Press(string window, params string[] keys)
+        {
+            Process.Start("xdotool", "search --sync --name \"^" + window + "\"" + string.Concat(keys.Select(k => " key --window %1 " + k + " sleep 1"))).WaitForExit(60000);
+        }
+
+        // Runs a program to its end, pressing keys in its window; a run that outlives the limit
+        // fails the test.
+        public static void Run(string exe, string appData, string[] args, string window = null, params string[] keys)
         {
             using (Process p = Start(exe, appData, args))
             {
                 if (window != null)
-                    Process.Start("xdotool", "search --sync --name \"^" + window + "$\" key --window %1 " + key).WaitForExit(30000);
+                    Press(window, keys);
                 if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe + " did not end"); }
             }
         }
