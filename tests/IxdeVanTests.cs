@@ -1,6 +1,7 @@
 using System;
-using System.Configuration;
 using System.Diagnostics;
+using System.Linq;
+using System.Xml.Linq;
 using Xunit;
 
 namespace tests
@@ -9,7 +10,7 @@ namespace tests
     public class IxdeVanTests : IDisposable
     {
         static readonly string exe = Suite.Exe("005_ixdeVan", "ixdeVan.exe");
-        static readonly string address = ConfigurationManager.OpenExeConfiguration(exe).AppSettings.Settings["WebServerUrl"].Value;
+        static readonly string address = XDocument.Load(exe + ".config").Descendants("add").First(a => (string)a.Attribute("key") == "WebServerUrl").Attribute("value").Value;
         readonly Process service = Suite.Start(exe, Suite.NewFolder());
 
         public void Dispose()

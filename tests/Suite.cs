@@ -7,6 +7,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
+
+// The tests press keys and close windows on one display: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace tests
 {
@@ -51,11 +55,12 @@ namespace tests
             return Process.Start(info);
         }
 
-        // Waits for a window whose title starts with the given text, then presses its keys one
-        // after another, as a user would.
+        // Waits for a window whose title starts with the given text, then presses its keys a
+        // second apart, as a user would.
         public static void Press(string window, params string[] keys)
         {
-            Process.Start("xdotool", "search --sync --name \"^" + window + "\"" + string.Concat(keys.Select(k => " key --window %1 " + k + " sleep 1"))).WaitForExit(60000);
+            using (Process xdotool = Process.Start("xdotool", "search --sync --name \"^" + window + "\"" + string.Concat(keys.Select(k => " sleep 1 key --window %1 " + k))))
+                if (!xdotool.WaitForExit(60000)) xdotool.Kill();
         }
 
         // Runs a program to its end, pressing keys in its window; a run that outlives the limit
@@ -91,30 +96,29 @@ namespace tests
             }
         }
 
-        // Runs an action while closing every window it opens, as a user would; gives their titles.
+        // Runs an action on a thread of its own, as a user's program would, while closing every
+        // window it opens; gives their titles.
         public static List<string> ClosingWindows(Action action)
         {
             var seen = new List<Form>();
-            bool done = false;
-            var closer = new Thread(() =>
+            Exception error = null;
+            var program = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
+            program.SetApartmentState(ApartmentState.STA);
+            program.Start();
+            while (!program.Join(50))
             {
-                while (!done)
+                try
                 {
-                    try
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !seen.Contains(f)).ToList())
                     {
-                        foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !seen.Contains(f)).ToList())
-                        {
-                            seen.Add(form);
-                            form.BeginInvoke(new Action(form.Close));
-                        }
+                        seen.Add(form);
+                        form.BeginInvoke(new Action(form.Close));
                     }
-                    catch (InvalidOperationException) { }
-                    Thread.Sleep(100);
                 }
-            });
-            closer.Start();
-            try { action(); }
-            finally { done = true; closer.Join(); }
+                catch (InvalidOperationException) { }
+            }
+            if (error != null)
+                throw error;
             return seen.Select(f => f.Text).ToList();
         }
     }

@@ -29,6 +29,7 @@ namespace tests
             {
                 Suite.Press("Dictation", keys);
                 dictator.Kill();
+                dictator.WaitForExit();
             }
             return Path.Combine(appData, "prinoRa_Dictations");
         }

@@ -12,7 +12,6 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
-using System.Web;
 
 namespace StandInServer
 {
@@ -92,7 +91,11 @@ namespace StandInServer
             }
             NameValueCollection fields = new NameValueCollection(request.QueryString);
             if ((request.ContentType ?? "").StartsWith("application/x-www-form-urlencoded"))
-                fields.Add(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body)));
+                foreach (string field in Encoding.UTF8.GetString(body).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] nameValue = field.Replace('+', ' ').Split(new[] { '=' }, 2);
+                    fields.Add(Uri.UnescapeDataString(nameValue[0]), nameValue.Length > 1 ? Uri.UnescapeDataString(nameValue[1]) : "");
+                }
             else if (body.Length > 0)
                 File.WriteAllBytes(name + ".body", body);
             var lines = new StringBuilder();
