@@ -29,49 +29,42 @@ namespace prinoRa.calnoLio
             listenerThread.Start();
         }
 
+        /// <summary>
+        /// The service root answers with the service's status; any other path with an HttpError
+        /// (404), and a request that fails with an HttpError (500).
+        /// </summary>
         private static void Listen()
         {
             while (listener.IsListening)
             {
+                HttpListenerContext context = null;
                 try
                 {
-                    Respond(listener.GetContext());
+                    context = listener.GetContext();
+                    Logging.Log("Request: " + context.Request.HttpMethod + " " + context.Request.Url, Logging.LogLevel.Info);
+                    string path = context.Request.Url.AbsolutePath;
+                    if (path == rootPath)
+                        Answer(context, HttpStatusCode.OK, new { Status = "Running" });
+                    else
+                        Answer(context, HttpStatusCode.NotFound, new HttpError("Error", (int)HttpStatusCode.NotFound, "Not found: " + path));
                 }
                 catch (Exception e)
                 {
                     Logging.LogException(e, "Web server request failed.");
+                    if (context != null)
+                    {
+                        try { Answer(context, HttpStatusCode.InternalServerError, new HttpError("Error", (int)HttpStatusCode.InternalServerError, e.Message)); }
+                        catch (Exception) { }
+                    }
                 }
             }
         }
 
-        /// <summary>
-        /// The service root answers with the service's status; any other path, and a failure, with
-        /// an HttpError carrying its status code.
-        /// </summary>
-        private static void Respond(HttpListenerContext context)
+        private static void Answer(HttpListenerContext context, HttpStatusCode status, object body)
         {
-            Logging.Log("Request: " + context.Request.HttpMethod + " " + context.Request.Url, Logging.LogLevel.Info);
-            object body;
-            try
-            {
-                if (context.Request.Url.AbsolutePath == rootPath)
-                {
-                    body = new { Status = "Running" };
-                }
-                else
-                {
-                    body = new HttpError("Error", (int)HttpStatusCode.NotFound, "Not found: " + context.Request.Url.AbsolutePath);
-                }
-            }
-            catch (Exception e)
-            {
-                Logging.LogException(e, "Request could not be answered.");
-                body = new HttpError("Error", (int)HttpStatusCode.InternalServerError, e.Message);
-            }
-            HttpError error = body as HttpError;
-            context.Response.StatusCode = error == null ? (int)HttpStatusCode.OK : error.Status;
-            context.Response.ContentType = "application/json";
             byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body));
+            context.Response.StatusCode = (int)status;
+            context.Response.ContentType = "application/json";
             context.Response.OutputStream.Write(bytes, 0, bytes.Length);
             context.Response.Close();
         }
