@@ -16,7 +16,7 @@ namespace tests
         static string PrintLabels(string key)
         {
             string appData = Suite.NewFolder();
-            Suite.Run(exe, appData, new[] { "label", "30x70", "3", "2", labels + ".php", labels + ".doc" }, "Quick Print$", key);
+            Suite.Run(exe, appData, new[] { "label", "30x70", "3", "2", labels + ".php", labels + ".doc", "x" }, "Quick Print$", key);
             return Path.Combine(appData, "dalnoNex");
         }
 

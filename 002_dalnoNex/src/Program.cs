@@ -98,9 +98,7 @@ namespace dalnoNex
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            // The template layout is told by its LabelTemplate marker; the label layout reads six
-            // arguments, whether or not a seventh follows.
-            if (args.Length == 6 && args[3] == "LabelTemplate")
+            if (args.Length == 6)
             {
                 sourceHeader = args[0];
                 url = getFileURL(url = args[1]);
@@ -114,7 +112,7 @@ namespace dalnoNex
                 type = args[4];
             }
             //chk if u r using for label
-            else if (args.Length == 6 || args.Length == 7)
+            else if (args.Length == 7)
             {
                 type = args[0];
                 size = args[1];
