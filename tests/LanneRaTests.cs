@@ -28,11 +28,13 @@ namespace tests
         }
 
         [Fact]
-        public void VersionRowIsCreatedOnFirstUse()
+        public void VersionRowIsCreatedOnFirstUseAndKeptAfter()
         {
-            var store = new lanneRa.Eloquent(NewDatabase());
-            Assert.Equal("", store.getVersion());
+            string db = NewDatabase();
+            var store = new lanneRa.Eloquent(db);
             Assert.Equal("1.0.0.0", store.getVersion());
+            Scalar(db, "update version_control set version_number = '2.0.0.0'");
+            Assert.Equal("2.0.0.0", store.getVersion());
         }
 
         [Fact]

@@ -62,8 +62,9 @@ namespace lanneRa
         }
         public void connectToDatabase()
         {
-            // Every call replaces the field with a new open connection and does not close the
-            // previous one.
+            // Every call replaces the field with a new open connection and closes the previous one.
+            if (m_dbConnection != null)
+                m_dbConnection.Close();
             m_dbConnection = new SQLiteConnection("Data Source=" + DOCUMENT_PATH + ";Version=3;");
             m_dbConnection.Open();
         }
@@ -91,9 +92,6 @@ namespace lanneRa
             {
                 SQLiteCommand sqlc1 = new SQLiteCommand("insert into version_control (version_number) values ( '1.0.0.0' ) ", m_dbConnection);
                 sqlc1.ExecuteNonQuery();
-            }
-            else
-            {
                 version = "1.0.0.0";
             }
             return version;
