@@ -14,9 +14,12 @@ namespace tests
         static readonly string exe = Suite.Exe("006_evdaVex", "evdaVex.exe");
         const string Document = "plugin/temp/Doe_Jane_10000_5f2a9c.doc";
 
+        // The user's folder holds ".doc" in its name, as j.docherty's does.
+        static string NewAppData() => Directory.CreateDirectory(Path.Combine(Suite.NewFolder(), "j.docherty")).FullName;
+
         static string Run(string settingsFile, string settings, params string[] args)
         {
-            string appData = Suite.NewFolder();
+            string appData = NewAppData();
             if (settingsFile != null)
             {
                 Directory.CreateDirectory(Path.Combine(appData, "prinoRaSettings"));
@@ -35,14 +38,14 @@ namespace tests
             byte[] key = Program.GetPasswordBytes();
             string config = "<ProxyDetails><ProxyServer>http://localhost:" + port + "</ProxyServer><UserName>jdoe</UserName><Password>"
                 + Program.Encrypt("s3cret", key) + "</Password><VerifyPassword>" + Convert.ToBase64String(key) + "</VerifyPassword></ProxyDetails>";
-            // docs.example is known to the proxy alone.
-            string folder = Run("config.xml", config, "http://docs.example/" + Document, "http://docs.example/", "0");
+            // word.docserver.example is known to the proxy alone.
+            string folder = Run("config.xml", config, "http://word.docserver.example/" + Document, "http://word.docserver.example/", "0");
             Assert.StartsWith("Patient: Jane Doe\n", File.ReadAllText(Path.Combine(folder, "Doe_Jane_10000.doc")));
             Assert.True(File.Exists(Path.Combine(folder, "Doe_Jane_10000.xml")));
             using (var db = new SQLiteConnection("Data Source=" + Path.Combine(folder, "plugin.sqlite")))
             {
                 db.Open();
-                Assert.Equal("5f2a9c http://docs.example/ 0", new SQLiteCommand("select token || ' ' || upload_url || ' ' || upload_status from documents", db).ExecuteScalar());
+                Assert.Equal("5f2a9c http://word.docserver.example/ 0", new SQLiteCommand("select token || ' ' || upload_url || ' ' || upload_status from documents", db).ExecuteScalar());
             }
         }
 
@@ -73,6 +76,29 @@ namespace tests
         }
 
         [Fact]
+        public void DatabaseOfAnEarlierSchemaEndsTheRunWithItsMessage()
+        {
+            string appData = NewAppData(), folder = Path.Combine(appData, "evdaVex");
+            Directory.CreateDirectory(folder);
+            using (var db = new SQLiteConnection("Data Source=" + Path.Combine(folder, "plugin.sqlite")))
+            {
+                db.Open();
+                new SQLiteCommand("create table documents (local_file_path_url, upload_status)", db).ExecuteNonQuery();
+            }
+            using (var evdaVex = Suite.Start(exe, appData, "http://localhost:" + port + "/" + Document, "http://localhost:" + port + "/", "0"))
+            {
+                // The message shows after the progress dialog has closed and the error is logged.
+                for (int i = 0; i < 300 && !(Directory.Exists(Path.Combine(folder, "Doc_Logs"))
+                    && File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "Doc_Logs"), "*.txt", SearchOption.AllDirectories)[0]).Contains("upload_url")); i++)
+                    System.Threading.Thread.Sleep(200);
+                Suite.Press(Program.MsgTitle, "Return");
+                bool ended = evdaVex.WaitForExit(30000);
+                if (!ended) evdaVex.Kill();
+                Assert.True(ended);
+            }
+        }
+
+        [Fact]
         public void FileNameDropsTheTokenAndMustStayInsideTheFolder()
         {
             Assert.Equal("Doe_Jane_10000.doc", Private("getFileURL", "http://h/plugin/temp/Doe_Jane_10000_5f2a9c.doc"));
@@ -86,14 +112,30 @@ namespace tests
         [Fact]
         public void UploadRecordsAreCleanedOnlyOnceUploaded()
         {
+            string path = Path.Combine(Suite.NewFolder(), "plugin.sqlite"), local = "C:\\evdaVex\\O'Neil Ann_7.doc";
+            var store = new Eloquent(path);
+            store.store(new[] { "http://h/temp/O'Neil Ann_7_5f2a9c.doc", "http://h/" }, local);
+            store.cleanRecords(local);
+            Assert.Equal("5f2a9c", store.getToken1(local));
+            Assert.Equal("http://h/", store.getServerURL(local));
+            store.updateStatus(local);
+            Assert.Equal("", store.getServerURL(local));
+            store.cleanRecords(local);
+            Assert.Equal("", store.getToken1(local));
+        }
+
+        [Fact]
+        public void VersionRowIsCreatedOnFirstUseAndKeptAfter()
+        {
             string path = Path.Combine(Suite.NewFolder(), "plugin.sqlite");
             var store = new Eloquent(path);
-            store.store(new[] { "http://h/temp/Doe_Jane_10000_5f2a9c.doc", "http://h/" }, "C:\\evdaVex\\Doe_Jane_10000.doc");
-            store.cleanRecords("C:\\evdaVex\\Doe_Jane_10000.doc");
-            Assert.Equal("5f2a9c", store.getToken1("C:\\evdaVex\\Doe_Jane_10000.doc"));
-            store.updateStatus("C:\\evdaVex\\Doe_Jane_10000.doc");
-            store.cleanRecords("C:\\evdaVex\\Doe_Jane_10000.doc");
-            Assert.Equal("", store.getToken1("C:\\evdaVex\\Doe_Jane_10000.doc"));
+            Assert.Equal("1.0.0.0", store.getVersion());
+            using (var db = new SQLiteConnection("Data Source=" + path))
+            {
+                db.Open();
+                new SQLiteCommand("update version_control set version_number = '2.0.0.0'", db).ExecuteNonQuery();
+            }
+            Assert.Equal("2.0.0.0", store.getVersion());
         }
 
         [Fact]

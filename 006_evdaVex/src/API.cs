@@ -46,7 +46,8 @@ public static void DownloadFile(string url, string dest, string ProxyPath = "")
                 {
                     password = Program.Decrypt(node.InnerText, Convert.FromBase64String(node2.InnerText)); // Decrypt password
                 }
-                proxy.Address = new Uri(proxyServer);
+                if (proxyServer != "")
+                    proxy.Address = new Uri(proxyServer);
                 proxy.Credentials = new NetworkCredential(username, password);
                 webClient.Proxy = proxy;
             }
@@ -102,7 +103,8 @@ public static string GetXMLPlaceholders(string url, string ProxyPath = "")
                 {
                     password = Program.Decrypt(node.InnerText, Convert.FromBase64String(node2.InnerText)); // Decrypt password
                 }
-                proxy.Address = new Uri(proxyServer);
+                if (proxyServer != "")
+                    proxy.Address = new Uri(proxyServer);
                 proxy.Credentials = new NetworkCredential(username, password);
                 webClient.Proxy = proxy;
             }

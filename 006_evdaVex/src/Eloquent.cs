@@ -78,7 +78,7 @@ namespace evdaVex
             var value = escapeString(local_file_path);
             SQLiteCommand cmd = new SQLiteCommand("select * from documents where local_file_path_url = @local_file_path_url", m_dbConnection);
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using SQLiteDataReader reader = cmd.ExecuteReader();
 
             string a = "";
             while (reader.Read())
@@ -90,19 +90,20 @@ namespace evdaVex
         }
 
         /// <summary>
-        /// The path is bound without escapeString here, so it matches rows only when it contains no
-        /// single quote.
+        /// The path is escaped as store escapes it, so a path with a single quote matches its row.
         /// </summary>
         public void updateStatus(string docName)
         {
             connectToDatabase();
             SQLiteCommand cmd = new SQLiteCommand("update documents set upload_status = 1 where local_file_path_url = @local_file_path_url", m_dbConnection);
-            cmd.Parameters.AddWithValue("@local_file_path_url", docName);
+            cmd.Parameters.AddWithValue("@local_file_path_url", escapeString(docName));
             cmd.ExecuteNonQuery();
         }
 
         public void connectToDatabase()
         {
+            if (m_dbConnection != null)
+                m_dbConnection.Close();
             m_dbConnection = new SQLiteConnection("Data Source=" + DOCUMENT_PATH + ";Version=3;");
             m_dbConnection.Open();
         }
@@ -144,7 +145,7 @@ namespace evdaVex
             sqlite_cmd = new SQLiteCommand("create table if not exists version_control (id INTEGER PRIMARY KEY, version_number, last_update_check_date datetime default current_timestamp)", m_dbConnection);
             sqlite_cmd.ExecuteNonQuery();
             SQLiteCommand cmd = new SQLiteCommand("SELECT version_number FROM version_control", m_dbConnection);
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using SQLiteDataReader reader = cmd.ExecuteReader();
             string a = "";
             while (reader.Read())
             {
@@ -156,10 +157,6 @@ namespace evdaVex
             {
                 sqlite_cmd = new SQLiteCommand("insert into version_control (version_number) values ( '1.0.0.0' ) ", m_dbConnection);
                 sqlite_cmd.ExecuteNonQuery();
-
-            }
-            else
-            {
                 a = "1.0.0.0";
             }
             return a;
@@ -172,7 +169,7 @@ namespace evdaVex
         public bool shouldCheckOnline()
         {
             SQLiteCommand cmd = new SQLiteCommand("SELECT id  FROM version_control where date('now') > date(last_update_check_date)", m_dbConnection);
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using SQLiteDataReader reader = cmd.ExecuteReader();
             bool output = false;
             while (reader.Read())
             {
@@ -191,15 +188,15 @@ namespace evdaVex
         }
 
         /// <summary>
-        /// Spaces are stripped from the path before matching, unlike getServerURL1.
+        /// Returns the upload URL of the last matching row not yet uploaded, or an empty string.
         /// </summary>
         public string getServerURL(string local_file_path)
         {
             connectToDatabase();
-            var value = escapeString(local_file_path.Replace(" ", ""));
-            SQLiteCommand cmd = new SQLiteCommand("select * from documents where local_file_path_url = @local_file_path_url and uploaded = 0 ", m_dbConnection);
+            var value = escapeString(local_file_path);
+            SQLiteCommand cmd = new SQLiteCommand("select * from documents where local_file_path_url = @local_file_path_url and upload_status = 0 ", m_dbConnection);
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using SQLiteDataReader reader = cmd.ExecuteReader();
 
             string a = "";
             while (reader.Read())
@@ -220,7 +217,7 @@ namespace evdaVex
             var value = escapeString(local_file_path);
             SQLiteCommand cmd = new SQLiteCommand("select * from documents where local_file_path_url = @local_file_path_url", m_dbConnection);
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using SQLiteDataReader reader = cmd.ExecuteReader();
 
             string a = "";
             while (reader.Read())

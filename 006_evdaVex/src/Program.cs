@@ -178,19 +178,19 @@ namespace evdaVex
             var p = Registry.GetValue(keyName, valueName, null);
             if (p == null)
             {
-                RegistryKey pRegistryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_CURRENT_USER\\Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
+                RegistryKey pRegistryKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
                 pRegistryKey.SetValue("Description", "prinoRa Word Plugin Placeholder Add-In");
 
                 pRegistryKey.Close();
-                RegistryKey pRegistryKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_CURRENT_USER\\Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
+                RegistryKey pRegistryKey1 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
                 pRegistryKey1.SetValue("FriendlyName", "prinoRa Word Plugin Placeholder Add-In");
                 pRegistryKey1.Close();
 
-                RegistryKey pRegistryKey2 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_CURRENT_USER\\Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
+                RegistryKey pRegistryKey2 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
                 pRegistryKey2.SetValue("LoadBehavior", "3");
                 pRegistryKey2.Close();
 
-                RegistryKey pRegistryKey3 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("HKEY_CURRENT_USER\\Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
+                RegistryKey pRegistryKey3 = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Office\\Word\\AddIns\\Word7AddIn");
                 pRegistryKey3.SetValue("Manifest", Application.StartupPath + @"\Word7AddIn.vsto|vstolocal");
                 pRegistryKey3.Close();
 
@@ -231,8 +231,8 @@ namespace evdaVex
         }
 
         /// <summary>
-        /// Download workflow; any failure after the path check shows a message or just stops, and
-        /// the dialog is closed at the end.
+        /// Download workflow; any failure after the path check shows a message, and one that ends
+        /// the download closes the dialog first.
         /// </summary>
         private static void GetDoc()
         {
@@ -338,12 +338,12 @@ namespace evdaVex
                     if (XML_Path == "")
                     {
                         // Default XML and placeholder URLs are derived from the document URL by
-                        // swapping ".doc", e.g. "a.doc" gives "a.xml" and "a.php".
-                        XML_Path = FileURlWithToken.Trim().Replace(".doc", ".xml");
+                        // swapping its file name's ".doc", e.g. "a.doc" gives "a.xml" and "a.php".
+                        XML_Path = swapDocExtension(FileURlWithToken.Trim(), ".xml");
                     }
                     if (Place_Holder_Path == "")
                     {
-                        Place_Holder_Path = FileURlWithToken.Trim().Replace(".doc", ".php");
+                        Place_Holder_Path = swapDocExtension(FileURlWithToken.Trim(), ".php");
                     }
                     try
                     {
@@ -358,7 +358,7 @@ namespace evdaVex
                         MessageBox.Show("ERROR: Downloading file p " + e.Message.ToString());
                         return;
                     }
-                    string xml_file_path = file_path.Replace(".doc", ".xml");
+                    string xml_file_path = Path.ChangeExtension(file_path, ".xml");
                     try
                     {
                         Logger.Log("XML Path : " + XML_Path);
@@ -402,7 +402,9 @@ namespace evdaVex
                 }
                 catch (Exception e)
                 {
+                    dlg.Closedialog();
                     Logger.Log(e.Message.ToString());
+                    MessageBox.Show(e.Message.ToString(), MsgTitle);
                     return;
                 }
                 
@@ -420,7 +422,9 @@ namespace evdaVex
                 }
                 catch (Exception e)
                 {
+                    dlg.Closedialog();
                     Logger.Log(e.Message.ToString());
+                    MessageBox.Show(e.Message.ToString(), MsgTitle);
                     return;
                 }
                
@@ -441,8 +445,11 @@ namespace evdaVex
          
             }
 
-             catch(Exception)
+             catch(Exception e)
             {
+                dlg.Closedialog();
+                Logger.Log(MSG_UNKNOWN_ERROR + e.Message);
+                MessageBox.Show(MSG_UNKNOWN_ERROR + e.Message, MsgTitle);
             }
             try
             {
@@ -511,7 +518,7 @@ namespace evdaVex
         /// </summary>
         private static string getFileURL(string arg)
         {
-            int endIndex = (arg.IndexOf(".doc") + ".doc".Length);
+            int endIndex = (arg.IndexOf(".doc", arg.LastIndexOf('/') + 1) + ".doc".Length);
             int startIndex = arg.LastIndexOf('/') + 1;
             String sub = arg.Substring(arg.LastIndexOf('/') + 1, (endIndex - startIndex));
 
@@ -535,6 +542,16 @@ namespace evdaVex
             string fullPath = Path.GetFullPath(path);
             string baseDir = Path.GetFullPath(folder).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return fullPath.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Swaps the ".doc" of the URL's file name, e.g. "http://a.docs/X_1.doc" with ".xml" gives
+        /// "http://a.docs/X_1.xml".
+        /// </summary>
+        private static string swapDocExtension(string url, string extension)
+        {
+            int docIndex = url.IndexOf(".doc", url.LastIndexOf('/') + 1);
+            return url.Substring(0, docIndex) + extension + url.Substring(docIndex + ".doc".Length);
         }
 
         private static string getExt(string str)
