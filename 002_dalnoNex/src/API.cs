@@ -59,7 +59,8 @@ namespace dalnoNex
                     {
                         PrxyPassword = Program.Decrypt(myNode.InnerText, System.Convert.FromBase64String(myNode01.InnerText));
                     }
-                    PrxyCls.Address = new Uri(PrxyServerName);
+                    if (PrxyServerName != "")
+                        PrxyCls.Address = new Uri(PrxyServerName);
                     PrxyCls.Credentials = new NetworkCredential(PrxyUserName, PrxyPassword);
                     client.Proxy = PrxyCls;
 
@@ -124,7 +125,8 @@ namespace dalnoNex
                     {
                         decryptedText = Program.Decrypt(myNode.InnerText, System.Convert.FromBase64String(myNode01.InnerText));
                     }
-                    PrxyCls.Address = new Uri(PrxyServerName);
+                    if (PrxyServerName != "")
+                        PrxyCls.Address = new Uri(PrxyServerName);
                     PrxyCls.Credentials = new NetworkCredential(PrxyUserName, decryptedText);
                     client.Proxy = PrxyCls;
 
