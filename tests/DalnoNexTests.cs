@@ -39,6 +39,23 @@ namespace tests
         }
 
         [Fact]
+        public void SixArgumentLabelStartTakesThePlaceholdersBesideTheDocument()
+        {
+            string appData = Suite.NewFolder();
+            Suite.Run(exe, appData, new[] { "Labels", labels + ".doc", "http://localhost:" + port + "/", "Print", "label", "x" }, "Quick Print$", "Return");
+            Assert.Equal("display_name\taddress1\taddress2\ttown\tpostcode", File.ReadAllLines(Path.Combine(appData, "dalnoNex", "DataDoc.doc"))[0]);
+        }
+
+        [Fact]
+        public void FailureIsLogged()
+        {
+            string appData = Suite.NewFolder();
+            Suite.Run(exe, appData, new[] { "label", "30x70", "3", "2", labels + ".php" }, "Quick Print$", "Return");
+            string log = File.ReadAllText(Directory.GetFiles(Path.Combine(appData, "evdaVex", "Doc_Logs"), "*.txt", SearchOption.AllDirectories)[0]);
+            Assert.Contains(Program.MSG_UNKNOWN_ERROR, log);
+        }
+
+        [Fact]
         public void LabelTemplateIsDownloadedAndOpened()
         {
             string appData = Suite.NewFolder();

@@ -208,6 +208,7 @@ namespace dalnoNex
 
                                     MessageBox.Show(new WindowWrapper(dlg.Handle), MSG_ALREADY_DOC_OPEN, MsgTitle, MessageBoxButtons.OK,
                                         MessageBoxIcon.Information);
+                                    dlg.Closedialog();
                                     return;
 
                                 }
@@ -255,9 +256,10 @@ namespace dalnoNex
                     }
                     if (!isTemplate)
                     {
-                        if (Place_Holder_Path == "")
+                        if (string.IsNullOrEmpty(Place_Holder_Path))
                         {
-                            Place_Holder_Path = FileURlWithToken.Trim().Replace(".doc", ".php");
+                            int docIndex = FileURlWithToken.Trim().IndexOf(".doc", FileURlWithToken.Trim().LastIndexOf('/') + 1);
+                            Place_Holder_Path = FileURlWithToken.Trim().Remove(docIndex, ".doc".Length).Insert(docIndex, ".php");
                         }
 
                         try
@@ -294,6 +296,7 @@ namespace dalnoNex
                         }
                         catch (Exception ex)
                         {
+                            dlg.Closedialog();
                             Logger.Log(ex.Message.ToString());
                             return;
                         }
@@ -318,9 +321,9 @@ namespace dalnoNex
 
 
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    Logger.Log(MSG_UNKNOWN_ERROR + ex.Message);
                 }
 
 
@@ -514,8 +517,8 @@ namespace dalnoNex
             }
             finally
             {
-                appWord.Save();
-                appWord.Close(ref oFalse);
+                appWord?.Save();
+                appWord?.Close(ref oFalse);
 
             }
 
@@ -680,7 +683,7 @@ namespace dalnoNex
 
         static string getFileURL(string arg)
         {
-            int last = arg.IndexOf(".doc") + ".doc".Length;
+            int last = arg.IndexOf(".doc", arg.LastIndexOf('/') + 1) + ".doc".Length;
             int first = arg.LastIndexOf('/') + 1;
             string[] premDoc = arg.Substring(arg.LastIndexOf('/') + 1, last - first).Split('_');
             string premDocName = "";
@@ -768,7 +771,7 @@ namespace dalnoNex
                     process.Kill();
                 }
                 Thread.Sleep(1000);
-                Process.Start(Application.StartupPath + "\\TrayIconAgent.exe");
+                Process.Start(Application.StartupPath + "\\TrayIconAgent.exe", "\"" + arr[0] + "\" \"" + arr[1] + "\" \"" + arr[2] + "\"");
             }
             catch (Exception ex)
             {
