@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -76,7 +77,11 @@ namespace tests
         public void ViewPostsAValidBirthDateAndRefusesAnAnswerThatIsNotAWebAddress()
         {
             int before = Posts();
+            // On a machine whose regional dates are read in another calendar (or, under .NET,
+            // with another separator): Mono's parse differs from the rule there.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ar-SA");
             var result = Call("ViewBookings", "PatientExternalId=javascript:alert(1)//", "PatientFirstName=Jane", "PatientLastName=Doe", "PatientBirthDate=05/03/1980");
+            CultureInfo.DefaultThreadCurrentCulture = null;
             Assert.Equal(before + 1, Posts());
             Assert.Equal("The booking server returned an unsupported address.", result.Item2);
             Assert.Equal(new[] { "Unknown Error" }, result.Item1);

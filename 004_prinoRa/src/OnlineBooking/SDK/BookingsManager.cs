@@ -404,7 +404,7 @@ namespace OnlineBooking.SDK
             // An empty or null birth date is allowed; otherwise it must match exactly two-digit
             // day, two-digit month and four-digit year, so "05/03/1980" passes and "5/3/1980"
             // fails.
-            if (PatientBirthDate.LengthNullable() > 0 && !DateTime.TryParseExact(PatientBirthDate, "dd/MM/yyyy", null, System.Globalization.DateTimeStyles.None, out newDate))
+            if (PatientBirthDate.LengthNullable() > 0 && !DateTime.TryParseExact(PatientBirthDate, "dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out newDate))
             {
                 errorMessage = "Birthdate has to be in the format: 'dd/mm/yyyy' ";
                 return false;

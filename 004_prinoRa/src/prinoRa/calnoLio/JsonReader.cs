@@ -26,7 +26,7 @@ namespace prinoRa.calnoLio
 
 	/// <summary>
 	/// Returns default(T), which is null for classes, on any read or parse failure instead of
-	/// throwing.
+	/// throwing; the failure is logged.
 	/// </summary>
 	public static T Deserialize<T>(string filePath)
 	{
@@ -39,8 +39,9 @@ namespace prinoRa.calnoLio
                 return serializer.Deserialize<T>(reader);
 			}
 		}
-		catch (Exception)
+		catch (Exception ex)
 		{
+			Logging.LogException(ex, "Could not read " + filePath);
 			}
 				return default(T);
 			}
