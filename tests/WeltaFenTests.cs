@@ -60,6 +60,12 @@ namespace tests
         }
 
         [Fact]
+        public void OtherArgumentCountsAreRefused()
+        {
+            Assert.Equal(new[] { "" }, Suite.ClosingWindows(() => Private("Main", new object[] { new[] { "a1b2c3.php", site + "/plugin/upload.phpp", "Record" } })));
+        }
+
+        [Fact]
         public void SecondStartPostsCancelWithTheToken()
         {
             Program.uploadURL = site + "/plugin/upload.php";

@@ -20,7 +20,7 @@ namespace weltaFen
                 }
                 string conFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FOLDER_NAME + @"\Settings\pedalconfig.ini");
                 string folder = new FileInfo(Application.StartupPath + @"\pedalconfig.ini").FullName;
-                if (!File.Exists(conFile))
+                if (!File.Exists(conFile) && File.Exists(folder))
                 {
                     File.Copy(folder, conFile);
                 }

@@ -30,7 +30,7 @@ namespace weltaFen
         [STAThread]
         static void Main(string[] args)
         {
-            if (args.Length > 0)
+            if (args.Length == 6 || args.Length == 7)
             {
                 Application.SetCompatibleTextRenderingDefault(false);
                 Logger.Log("Program.cs args Count :" + args.Length);
