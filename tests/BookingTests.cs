@@ -77,8 +77,8 @@ namespace tests
         public void ViewPostsAValidBirthDateAndRefusesAnAnswerThatIsNotAWebAddress()
         {
             int before = Posts();
-            // On a machine whose regional dates are read in another calendar (or, under .NET,
-            // with another separator): Mono's parse differs from the rule there.
+            // Regional settings with other dates (here another calendar; under .NET another date
+            // separator too) leave the rule as it is.
             CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ar-SA");
             var result = Call("ViewBookings", "PatientExternalId=javascript:alert(1)//", "PatientFirstName=Jane", "PatientLastName=Doe", "PatientBirthDate=05/03/1980");
             CultureInfo.DefaultThreadCurrentCulture = null;
