@@ -10,7 +10,7 @@ using Xunit;
 
 namespace tests
 {
-    // B1-B3: the booking SDK against the stand-in booking server at the configured root.
+    // The booking SDK against the stand-in booking server at the configured root.
     public class BookingTests
     {
         static readonly string server = Suite.NewFolder();

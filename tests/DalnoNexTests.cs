@@ -6,7 +6,7 @@ using Program = dalno::dalnoNex.Program;
 
 namespace tests
 {
-    // D1-D3: dalnoNex.exe run as the web page starts it, against the stand-in server.
+    // dalnoNex.exe run as the web page starts it, against the stand-in server.
     public class DalnoNexTests
     {
         static readonly int port = Suite.StartServer(Suite.NewFolder());

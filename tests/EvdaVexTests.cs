@@ -7,7 +7,7 @@ using Xunit;
 
 namespace tests
 {
-    // E1-E5: evdaVex.exe run as the web page starts it, against the stand-in server.
+    // evdaVex.exe run as the web page starts it, against the stand-in server.
     public class EvdaVexTests
     {
         static readonly int port = Suite.StartServer(Suite.NewFolder(), "jdoe", "s3cret");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace tests
 {
-    // S1: ixdeVan.exe starts MainProgram, whose WebServer answers on the configured address.
+    // ixdeVan.exe starts MainProgram, whose WebServer answers on the configured address.
     public class IxdeVanTests : IDisposable
     {
         static readonly string exe = Suite.Exe("005_ixdeVan", "ixdeVan.exe");

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace tests
 {
-    // L1: lanneRa's store of scanner settings and its version and online-check rules.
+    // lanneRa's store of scanner settings and its version and online-check rules.
     public class LanneRaTests
     {
         static string NewDatabase() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".sqlite");

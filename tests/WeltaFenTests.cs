@@ -6,7 +6,7 @@ using Xunit;
 
 namespace tests
 {
-    // W1-W4: weltaFen.exe run as the web page starts it, against the stand-in server.
+    // weltaFen.exe run as the web page starts it, against the stand-in server.
     public class WeltaFenTests
     {
         static readonly string server = Suite.NewFolder();
