@@ -19,10 +19,10 @@ namespace weltaFen
                     Directory.CreateDirectory(folderPath);
                 }
                 string conFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FOLDER_NAME + @"\Settings\pedalconfig.ini");
-                string folder = new FileInfo(Application.StartupPath + @"\pedalconfig.ini").FullName;
-                if (!File.Exists(conFile) && File.Exists(folder))
+                string startupConfigFile = new FileInfo(Application.StartupPath + @"\pedalconfig.ini").FullName;
+                if (!File.Exists(conFile) && File.Exists(startupConfigFile))
                 {
-                    File.Copy(folder, conFile);
+                    File.Copy(startupConfigFile, conFile);
                 }
                 LogPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FOLDER_NAME + @"\Doc_Logs\" + DateTime.Now.ToString("yyyy") + "\\" + DateTime.Now.ToString("MMM"));
 

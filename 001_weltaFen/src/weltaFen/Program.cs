@@ -18,7 +18,7 @@ namespace weltaFen
         public static frmDictator _frmDictator;
         public static String Token;
         public static String uploadURL;
-        public static String DownlaodURL;
+        public static String DownloadURL;
 
         public static String SOXURL;
         public static String Mode;
@@ -36,13 +36,13 @@ namespace weltaFen
                 Logger.Log("Program.cs args Count :" + args.Length);
                 for (int i = 0; i < args.Length; i++)
                 {
-                    Logger.Log(i + "- parameter" + args[i].ToString());
+                    Logger.Log(i + "- parameter" + args[i]);
                 }
                 if (args.Length == 6)
                 {
                     Token = Path.GetFileNameWithoutExtension(args[0]);
                     uploadURL = getLocalFileURL(args[1]);
-                    DownlaodURL = "";
+                    DownloadURL = "";
                     SOXURL = getLocalFileURL(args[2]);
                     Mode = args[3];
                     Patient_Name = args[4];
@@ -50,7 +50,7 @@ namespace weltaFen
                 }
                 else if (args.Length == 7)
                 {
-                    DownlaodURL = getLocalFileURL(args[0]);
+                    DownloadURL = getLocalFileURL(args[0]);
                     Token = Path.GetFileNameWithoutExtension(args[1]);                 
                     uploadURL = getLocalFileURL(args[2]);
                     SOXURL = getLocalFileURL(args[3]);
@@ -60,9 +60,9 @@ namespace weltaFen
                 }
                 else
                 {
-                    DownlaodURL = "";
+                    DownloadURL = "";
 
-                    DownlaodURL = getLocalFileURL("https://cdn.example/tenant_bucket/tenant_1/patients/65/dictations/85.wav?Expires=1497523613&Signature=SIGNATURE_PLACEHOLDER&Key-Pair-Id=KEY_PAIR_ID_PLACEHOLDER");
+                    DownloadURL = getLocalFileURL("https://cdn.example/tenant_bucket/tenant_1/patients/65/dictations/85.wav?Expires=1497523613&Signature=SIGNATURE_PLACEHOLDER&Key-Pair-Id=KEY_PAIR_ID_PLACEHOLDER");
                     Token = Path.GetFileNameWithoutExtension("testuser.php");
                     uploadURL = getLocalFileURL("http://203.0.113.10/testsite/sample_scan_check.php");
                     SOXURL = getLocalFileURL("https://downloads.example/backup_exec/sox/sox.zip");
@@ -73,12 +73,10 @@ namespace weltaFen
 
                 Logger.Log("SoxURL:" + SOXURL);
 
-                string date = Patient_DOB;
-
                 string[] formats = { "yyyy-MM-dd" };
 
                 DateTime DOBdate;
-                if (DateTime.TryParseExact(date, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DOBdate))
+                if (DateTime.TryParseExact(Patient_DOB, formats, CultureInfo.InvariantCulture, DateTimeStyles.None, out DOBdate))
                 {
                 }
                 else
@@ -132,14 +130,12 @@ namespace weltaFen
                     values.Add("token", token);
                     values.Add("Status", Status);
 
-                    var response = client.UploadValues(uploadURL, "POST", values);
-
-                    var responseString = Encoding.UTF8.GetString(response);
+                    client.UploadValues(uploadURL, "POST", values);
                 }
             }
             catch (Exception ex)
             {
-                MessageBox.Show(ex.Message.ToString());
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -167,8 +163,7 @@ namespace weltaFen
 
         public static byte[] GetPasswordBytes()
         {
-            byte[] passwordBytes = null;
-            passwordBytes = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 };
+            byte[] passwordBytes = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 };
             return SHA256.Create().ComputeHash(passwordBytes);
         }
 

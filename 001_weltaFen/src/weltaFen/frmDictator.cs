@@ -12,7 +12,7 @@ namespace weltaFen
     /// <summary>
     /// The dictation window for Program's patient. On load it fetches the sound tool (sox, a zip at
     /// Program.SOXURL) into LocalApplicationData\prinoRa_Dictations and, for an existing dictation,
-    /// the dictation from Program.DownlaodURL. Record, Play and Stop run the sound tool on the
+    /// the dictation from Program.DownloadURL. Record, Play and Stop run the sound tool on the
     /// dictation file; Send uploads it to Program.uploadURL with Program.Token and closes the window.
     /// Mode "Play" only listens: Record and Send are disabled.
     /// </summary>
@@ -93,9 +93,9 @@ namespace weltaFen
                         tool.ExtractAll(folder, ExtractExistingFileAction.OverwriteSilently);
                     }
                     Logger.Log("Sound tool ready in " + folder);
-                    if (Program.DownlaodURL != "")
+                    if (Program.DownloadURL != "")
                     {
-                        client.DownloadFile(Program.DownlaodURL, dictation);
+                        client.DownloadFile(Program.DownloadURL, dictation);
                         Logger.Log("Dictation downloaded to " + dictation);
                     }
                 }
