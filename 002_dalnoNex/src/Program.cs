@@ -70,8 +70,8 @@ namespace dalnoNex
         public static string status_text;
         public static dlgProcess dlg;
         static frmQuickPrint _dlgQuickPrint;
-        static Thread t;
-        static Thread t1;
+        static Thread getDocThread;
+        static Thread quickPrintThread;
 
         private static Microsoft.Office.Interop.Word.Application wrdApp;
         private static Microsoft.Office.Interop.Word._Document wrdDoc;
@@ -101,7 +101,7 @@ namespace dalnoNex
             if (args.Length == 6)
             {
                 sourceHeader = args[0];
-                url = getFileURL(url = args[1]);
+                url = getFileURL(args[1]);
                 Logger.Log("D U : " + args[1]);
                 FileURlWithToken = args[1];
                 Token = getToken(FileURlWithToken);
@@ -119,7 +119,7 @@ namespace dalnoNex
                 no_of_copies = args[2];
                 Position = args[3];
                 Place_Holder_Path = args[4];
-                url = getFileURL(url = args[5]);
+                url = getFileURL(args[5]);
                 Logger.Log("D U : " + args[5]);
                 FileURlWithToken = args[5];
                 Token = getToken(FileURlWithToken);
@@ -129,14 +129,14 @@ namespace dalnoNex
 
             if (!isTemplate)
             {
-                t1 = new Thread(new ThreadStart(StartDownload));
-                t1.SetApartmentState(ApartmentState.STA);
-                t1.Start();
-                t1.Join();
+                quickPrintThread = new Thread(ShowQuickPrint);
+                quickPrintThread.SetApartmentState(ApartmentState.STA);
+                quickPrintThread.Start();
+                quickPrintThread.Join();
                 dlg = new dlgProcess();
-                t = new Thread(new ThreadStart(GetDoc));
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
+                getDocThread = new Thread(GetDoc);
+                getDocThread.SetApartmentState(ApartmentState.STA);
+                getDocThread.Start();
 
 
                 Application.Run(dlg);
@@ -147,16 +147,16 @@ namespace dalnoNex
             {
 
                 dlg = new dlgProcess();
-                t = new Thread(new ThreadStart(GetDoc));
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
+                getDocThread = new Thread(GetDoc);
+                getDocThread.SetApartmentState(ApartmentState.STA);
+                getDocThread.Start();
 
 
                 Application.Run(dlg);
             }
         }
 
-        static void StartDownload()
+        static void ShowQuickPrint()
         {
             _dlgQuickPrint = new frmQuickPrint("");
 
@@ -200,7 +200,7 @@ namespace dalnoNex
                             {
                                 try
                                 {
-                                    if (file.Extension.ToString() != ".sqlite")
+                                    if (file.Extension != ".sqlite")
                                         file.Delete();
                                 }
                                 catch (Exception)
@@ -233,8 +233,8 @@ namespace dalnoNex
                     }
                     catch (Exception error)
                     {
-                        Logger.Log(error.Message.ToString());
-                        MessageBox.Show(error.Message.ToString());
+                        Logger.Log(error.Message);
+                        MessageBox.Show(error.Message);
                     }
 
                     string strPlaceHolders = "";
@@ -249,8 +249,8 @@ namespace dalnoNex
                     catch (Exception error)
                     {
                         dlg.Closedialog();
-                        Logger.Log("ERROR: while Downloading file" + Path.GetFileName(filePath) + error.Message.ToString());
-                        MessageBox.Show("ERROR: Downloading file d " + error.Message.ToString());
+                        Logger.Log("ERROR: while Downloading file" + Path.GetFileName(filePath) + error.Message);
+                        MessageBox.Show("ERROR: Downloading file d " + error.Message);
 
                         return;
                     }
@@ -271,8 +271,8 @@ namespace dalnoNex
                         catch (Exception ex)
                         {
                             dlg.Closedialog();
-                            Logger.Log("ERROR: While Downloading Place Holders due to " + ex.Message.ToString());
-                            MessageBox.Show("ERROR: Downloading file p " + ex.Message.ToString());
+                            Logger.Log("ERROR: While Downloading Place Holders due to " + ex.Message);
+                            MessageBox.Show("ERROR: Downloading file p " + ex.Message);
                             return;
 
 
@@ -297,7 +297,7 @@ namespace dalnoNex
                         catch (Exception ex)
                         {
                             dlg.Closedialog();
-                            Logger.Log(ex.Message.ToString());
+                            Logger.Log(ex.Message);
                             return;
                         }
 
@@ -433,9 +433,9 @@ namespace dalnoNex
                     {
                         if (child.ChildNodes.Count >= 2)
                         {
-                            foreach (XmlNode greatchild in child.ChildNodes)
+                            foreach (XmlNode grandchild in child.ChildNodes)
                             {
-                                headersString = headersString != "" ? headersString + "," + greatchild.Name : greatchild.Name;
+                                headersString = headersString != "" ? headersString + "," + grandchild.Name : grandchild.Name;
                             }
                         }
                         else
@@ -446,7 +446,7 @@ namespace dalnoNex
                 }
                 catch (System.Exception er)
                 {
-                    Logger.Log("XML Parse Error : " + er.Message.ToString());
+                    Logger.Log("XML Parse Error : " + er.Message);
                 }
                 Object Headers = headersString;
                 wrdDoc.MailMerge.CreateDataSource(ref path, ref missing, ref missing, ref Headers, ref missing, ref missing, ref missing, ref missing, ref missing);
@@ -463,25 +463,25 @@ namespace dalnoNex
                     appWord.Tables[1].Rows.Add(ref missing);
                 }
                 //Frist to Fill in empty spots
-                int c_elm = 0;
+                int column = 0;
                 for (i = 1; i <= Convert.ToInt32(Position) - 1; i++)
                 {
-                    c_elm = 0;
+                    column = 0;
                     foreach (XmlNode child in doc.GetElementsByTagName("Details"))
                     {
                         if (child.ChildNodes.Count >= 2)
                         {
-                            foreach (XmlNode greatchild in child.ChildNodes)
+                            foreach (XmlNode grandchild in child.ChildNodes)
                             {
-                                c_elm += 1;
+                                column += 1;
 
-                                FillRow(appWord, i + 1, c_elm, "");
+                                FillRow(appWord, i + 1, column, "");
                             }
                         }
                         else
                         {
-                            c_elm += 1;
-                            FillRow(appWord, i + 1, c_elm, "");
+                            column += 1;
+                            FillRow(appWord, i + 1, column, "");
                         }
                     }
                 }
@@ -489,22 +489,22 @@ namespace dalnoNex
                 for (i = 1; i <= Convert.ToInt32(no_of_copies); i++)
                 {
                     XmlNodeList headers = doc.GetElementsByTagName("Details");
-                    c_elm = 0;
+                    column = 0;
                     foreach (XmlNode child in headers)
                     {
                         if (child.ChildNodes.Count >= 2)
                         {
 
-                            foreach (XmlNode greatchild in child.ChildNodes)
+                            foreach (XmlNode grandchild in child.ChildNodes)
                             {
-                                c_elm += 1;
-                                FillRow(appWord, i + Convert.ToInt32(Position) - 1 + 1, c_elm, greatchild.InnerText);
+                                column += 1;
+                                FillRow(appWord, i + Convert.ToInt32(Position) - 1 + 1, column, grandchild.InnerText);
                             }
                         }
                         else
                         {
-                            c_elm += 1;
-                            FillRow(appWord, i + Convert.ToInt32(Position) - 1 + 1, c_elm, child.InnerText);
+                            column += 1;
+                            FillRow(appWord, i + Convert.ToInt32(Position) - 1 + 1, column, child.InnerText);
                         }
                     }
                 }
@@ -513,7 +513,7 @@ namespace dalnoNex
             catch (Exception err)
             {
 
-                Logger.Log(err.Message.ToString());
+                Logger.Log(err.Message);
             }
             finally
             {
@@ -677,23 +677,23 @@ namespace dalnoNex
 
         static string getExt(string str)
         {
-            string[] str2field = str.Split('.');
-            return str2field[str2field.Length - 1];
+            string[] parts = str.Split('.');
+            return parts[parts.Length - 1];
         }
 
         static string getFileURL(string arg)
         {
             int last = arg.IndexOf(".doc", arg.LastIndexOf('/') + 1) + ".doc".Length;
             int first = arg.LastIndexOf('/') + 1;
-            string[] premDoc = arg.Substring(arg.LastIndexOf('/') + 1, last - first).Split('_');
-            string premDocName = "";
-            for (int i = 0; i < premDoc.Length - 1; i++)
+            string[] nameParts = arg.Substring(arg.LastIndexOf('/') + 1, last - first).Split('_');
+            string docName = "";
+            for (int i = 0; i < nameParts.Length - 1; i++)
             {
-                premDocName += premDoc[i] + "_";
+                docName += nameParts[i] + "_";
             }
-            premDocName = premDocName.Remove(premDocName.Length - 1);
-            premDocName = escapeString(premDocName) + "." + getExt(premDoc[premDoc.Length - 1]);
-            return premDocName;
+            docName = docName.Remove(docName.Length - 1);
+            docName = escapeString(docName) + "." + getExt(nameParts[nameParts.Length - 1]);
+            return docName;
         }
         public static string getFileURlWithToken()
         {
@@ -763,7 +763,6 @@ namespace dalnoNex
             try
             {
                 String[] arr = new String[3];
-                StringBuilder executableFile = new StringBuilder();
                 arr[0] = MsgTitle; arr[1] = message; arr[2] = "4000";
                 Process[] runningToasts = Process.GetProcessesByName("TrayIconAgent");
                 foreach (Process process in runningToasts)
