@@ -55,7 +55,7 @@ namespace tests
             string folder = Run(null, null, "http://localhost:" + port + "/" + Document, "http://localhost:" + port + "/", "SkipPlaceHolder");
             Assert.StartsWith("Patient: [FirstName] [LastName]", File.ReadAllText(Path.Combine(folder, "Doe_Jane_10000.doc")));
             Assert.False(File.Exists(Path.Combine(folder, "Doe_Jane_10000.xml")));
-            Assert.Equal("5f2a9c", new Eloquent(Path.Combine(folder, "plugin.sqlite")).getToken1(folder + "\\Doe_Jane_10000.doc"));
+            Assert.Equal("5f2a9c", new Eloquent(Path.Combine(folder, "plugin.sqlite")).getStoredToken(folder + "\\Doe_Jane_10000.doc"));
         }
 
         [Fact]
@@ -116,12 +116,12 @@ namespace tests
             var store = new Eloquent(path);
             store.store(new[] { "http://h/temp/O'Neil Ann_7_5f2a9c.doc", "http://h/" }, local);
             store.cleanRecords(local);
-            Assert.Equal("5f2a9c", store.getToken1(local));
+            Assert.Equal("5f2a9c", store.getStoredToken(local));
             Assert.Equal("http://h/", store.getServerURL(local));
             store.updateStatus(local);
             Assert.Equal("", store.getServerURL(local));
             store.cleanRecords(local);
-            Assert.Equal("", store.getToken1(local));
+            Assert.Equal("", store.getStoredToken(local));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ public static void DownloadFile(string url, string dest, string ProxyPath = "")
         string password = "";
         if (ProxyPath != "") // Use special user proxy settings
         {
-            if (System.IO.File.Exists(ProxyPath) == true) // Special user proxy settings exist
+            if (File.Exists(ProxyPath)) // Special user proxy settings exist
             {
                 WebProxy proxy = new WebProxy();
                 XmlDocument docProxy = new XmlDocument();
@@ -55,7 +55,7 @@ public static void DownloadFile(string url, string dest, string ProxyPath = "")
             {
                 IWebProxy defaultProxy = WebRequest.DefaultWebProxy;
                 defaultProxy.Credentials = CredentialCache.DefaultCredentials;
-                Logger.Log($"Proxy URI : {defaultProxy.GetProxy(new Uri("https://m3.plugin-host.example")).ToString()}");
+                Logger.Log($"Proxy URI : {defaultProxy.GetProxy(new Uri("https://m3.plugin-host.example"))}");
                 webClient.Proxy = defaultProxy;
             }
         }
@@ -63,7 +63,7 @@ public static void DownloadFile(string url, string dest, string ProxyPath = "")
         {
             IWebProxy defaultProxy = WebRequest.DefaultWebProxy;
             defaultProxy.Credentials = CredentialCache.DefaultCredentials;
-            Logger.Log($"Proxy URI : {defaultProxy.GetProxy(new Uri("https://m3.plugin-host.example")).ToString()}");
+            Logger.Log($"Proxy URI : {defaultProxy.GetProxy(new Uri("https://m3.plugin-host.example"))}");
             webClient.Proxy = defaultProxy;
         }
         webClient.DownloadFile(url, dest);
@@ -80,7 +80,7 @@ public static string GetXMLPlaceholders(string url, string ProxyPath = "")
         string password = "";
         if (ProxyPath != "") // Use special user proxy settings
         {
-            if (System.IO.File.Exists(ProxyPath) == true) // Special user proxy settings exist
+            if (File.Exists(ProxyPath)) // Special user proxy settings exist
             {
                 WebProxy proxy = new WebProxy();
                 XmlDocument docProxy = new XmlDocument();
@@ -146,9 +146,8 @@ public static void updateSystemInfo()
         data.Add("MachineName", Environment.MachineName);
         data.Add("Status", "open");
         data.Add("IP", Program.LocalIPAddress());
-        string uploadurl = string.Format("{0}plugin/upload.php", Program.baseURL);
-        var response = webClient.UploadValues(uploadurl, "POST", data);
-        string responseInString = Encoding.UTF8.GetString(response);
+        string uploadurl = string.Format(Program.UPLOAD_URL, Program.baseURL);
+        webClient.UploadValues(uploadurl, "POST", data);
     }
 }
 }

@@ -11,15 +11,15 @@ namespace evdaVex
     class Eloquent
     {
         SQLiteConnection m_dbConnection;
-        private string DOCUMENT_PATH;
+        private string DATABASE_PATH;
 
         /// <summary>
         /// The database file is created with its documents table only when missing, so an existing
         /// file keeps its rows.
         /// </summary>
-        public Eloquent(string DOCUMENT_PATH)
+        public Eloquent(string DATABASE_PATH)
         {
-            this.DOCUMENT_PATH = DOCUMENT_PATH;
+            this.DATABASE_PATH = DATABASE_PATH;
             createNewDatabase();
         }
 
@@ -27,7 +27,7 @@ namespace evdaVex
         {
             connectToDatabase();
             var value = escapeString(local_file_path);
-            var tempDownloadLink = args[1].Substring(0, args[1].LastIndexOf('/') + 1);
+            var uploadUrl = args[1].Substring(0, args[1].LastIndexOf('/') + 1);
             // The token is taken from the document URL in args[0], not from the local path.
             var token = getToken(args[0]);
 
@@ -35,7 +35,7 @@ namespace evdaVex
             // by updateStatus.
             SQLiteCommand cmd = new SQLiteCommand("insert into documents (local_file_path_url, upload_url, token, upload_status) values  ( @local_file_path_url, @upload_url, @token, 0 )", m_dbConnection);
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
-            cmd.Parameters.AddWithValue("@upload_url", tempDownloadLink);
+            cmd.Parameters.AddWithValue("@upload_url", uploadUrl);
             cmd.Parameters.AddWithValue("@token", token);
             cmd.ExecuteNonQuery();
 
@@ -72,7 +72,7 @@ namespace evdaVex
         /// <summary>
         /// Returns the token of the last matching row read, or an empty string when no row matches.
         /// </summary>
-        public string getToken1(string local_file_path)
+        public string getStoredToken(string local_file_path)
         {
             connectToDatabase();
             var value = escapeString(local_file_path);
@@ -80,13 +80,13 @@ namespace evdaVex
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
             using SQLiteDataReader reader = cmd.ExecuteReader();
 
-            string a = "";
+            string token = "";
             while (reader.Read())
             {
-                a = reader["token"].ToString();
+                token = reader["token"].ToString();
             }
 
-            return a;
+            return token;
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace evdaVex
         {
             if (m_dbConnection != null)
                 m_dbConnection.Close();
-            m_dbConnection = new SQLiteConnection("Data Source=" + DOCUMENT_PATH + ";Version=3;");
+            m_dbConnection = new SQLiteConnection("Data Source=" + DATABASE_PATH + ";Version=3;");
             m_dbConnection.Open();
         }
         /// <summary>
@@ -121,9 +121,9 @@ namespace evdaVex
         /// </summary>
         public void createNewDatabase()
         {
-            if (!File.Exists(DOCUMENT_PATH))
+            if (!File.Exists(DATABASE_PATH))
             {
-                SQLiteConnection.CreateFile(DOCUMENT_PATH);
+                SQLiteConnection.CreateFile(DATABASE_PATH);
                 connectToDatabase();
                 createTable();
             }
@@ -146,20 +146,20 @@ namespace evdaVex
             sqlite_cmd.ExecuteNonQuery();
             SQLiteCommand cmd = new SQLiteCommand("SELECT version_number FROM version_control", m_dbConnection);
             using SQLiteDataReader reader = cmd.ExecuteReader();
-            string a = "";
+            string version = "";
             while (reader.Read())
             {
 
-                a = reader["version_number"].ToString();
+                version = reader["version_number"].ToString();
             }
             // An empty result means no row yet, so one is inserted.
-            if (a == "")
+            if (version == "")
             {
                 sqlite_cmd = new SQLiteCommand("insert into version_control (version_number) values ( '1.0.0.0' ) ", m_dbConnection);
                 sqlite_cmd.ExecuteNonQuery();
-                a = "1.0.0.0";
+                version = "1.0.0.0";
             }
-            return a;
+            return version;
         }
 
         /// <summary>
@@ -198,20 +198,20 @@ namespace evdaVex
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
             using SQLiteDataReader reader = cmd.ExecuteReader();
 
-            string a = "";
+            string url = "";
             while (reader.Read())
             {
-                a = reader["upload_url"].ToString();
+                url = reader["upload_url"].ToString();
             }
 
-            return a;
+            return url;
         }
 
         /// <summary>
         /// Returns the upload URL of the last matching row regardless of upload status, or an empty
         /// string.
         /// </summary>
-        public string getServerURL1(string local_file_path)
+        public string getServerURLAnyStatus(string local_file_path)
         {
             connectToDatabase();
             var value = escapeString(local_file_path);
@@ -219,13 +219,13 @@ namespace evdaVex
             cmd.Parameters.AddWithValue("@local_file_path_url", value);
             using SQLiteDataReader reader = cmd.ExecuteReader();
 
-            string a = "";
+            string url = "";
             while (reader.Read())
             {
-                a = reader["upload_url"].ToString();
+                url = reader["upload_url"].ToString();
             }
 
-            return a;
+            return url;
         }
     }
 }

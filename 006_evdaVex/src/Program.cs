@@ -54,7 +54,7 @@ namespace evdaVex
         public static string MSG_LAUNCHING_Word = "Launching Microsoft Word, Please wait...";
         public static string status_text;
 
-        private static Thread t, t1;
+        private static Thread getDocThread, promptThread;
 
         static string[] arguments;
 
@@ -76,7 +76,7 @@ namespace evdaVex
                 Application.SetCompatibleTextRenderingDefault(false);
                 // Starts the settings application when no process of that name is running, then
                 // waits a second for it.
-                IsProcessOpen("prinoRa_Settings");
+                StartSettingsIfNotOpen("prinoRa_Settings");
                 arguments = args;
                 url = getFileURL(args[0]);
                 Logger.Log("D U : "+  args[0]);
@@ -151,15 +151,15 @@ namespace evdaVex
                         showPopUp = (ShowpopupNode.InnerText == "True");
                     if (showPopUp)
                     {
-                        t1 = new Thread(StartDownload);
-                        t1.SetApartmentState(ApartmentState.STA);
-                        t1.Start();
-                        t1.Join();
+                        promptThread = new Thread(ShowPrompt);
+                        promptThread.SetApartmentState(ApartmentState.STA);
+                        promptThread.Start();
+                        promptThread.Join();
                     }
                 }
-                t = new Thread(GetDoc);
-                t.SetApartmentState(ApartmentState.STA);
-                t.Start();
+                getDocThread = new Thread(GetDoc);
+                getDocThread.SetApartmentState(ApartmentState.STA);
+                getDocThread.Start();
                 // The progress dialog runs on the main thread while GetDoc works on a second STA
                 // thread.
                 Application.Run(dlg);
@@ -199,13 +199,13 @@ namespace evdaVex
 
       
 
-        private static void StartDownload()
+        private static void ShowPrompt()
         {
             _dlgPrompt = new dlgPrompt();
             Application.Run(_dlgPrompt);
         }
 
-        private static void IsProcessOpen(string name)
+        private static void StartSettingsIfNotOpen(string name)
         {
             Process[] p = Process.GetProcessesByName(name);
             if (p == null || p.Length == 0)
@@ -247,9 +247,9 @@ namespace evdaVex
                         FOLDER_NAME = FOLDER_NAME + "\\Just_Open";
                 
 
-                String PROXY_FOLDER = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "prinoRaSettings");
-                PROXY_FOLDER = PROXY_FOLDER + @"\config.xml";
-                Logger.Log("Proxy Path: " + PROXY_FOLDER);
+                String PROXY_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "prinoRaSettings");
+                PROXY_PATH = PROXY_PATH + @"\config.xml";
+                Logger.Log("Proxy Path: " + PROXY_PATH);
 
                 DOCUMENT_PATH = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), FOLDER_NAME);
                 BACKUP_PATH = DOCUMENT_PATH + "\\Doc_Backup";
@@ -265,7 +265,7 @@ namespace evdaVex
                     {
                         try
                         {
-                            if (file.Extension.ToString() != ".sqlite")
+                            if (file.Extension != ".sqlite")
                             {
                                 file.Delete();
 
@@ -312,8 +312,8 @@ namespace evdaVex
                     }
                     catch (Exception e)
                     {
-                        Logger.Log(e.Message.ToString());
-                        MessageBox.Show(e.Message.ToString());
+                        Logger.Log(e.Message);
+                        MessageBox.Show(e.Message);
                     }
                 }
                 else
@@ -331,7 +331,7 @@ namespace evdaVex
                     }
                 }
 
-                String responeString = "";
+                String placeholdersXml = "";
                 //Get XML-Placeholders response as a string
                 if (Version != "SkipPlaceHolder" && Is_New <= 0)
                 {
@@ -348,14 +348,14 @@ namespace evdaVex
                     try
                     {
                         Logger.Log("Place Holder Path : " + Place_Holder_Path);
-                        responeString = API.GetXMLPlaceholders(Place_Holder_Path, PROXY_FOLDER);
+                        placeholdersXml = API.GetXMLPlaceholders(Place_Holder_Path, PROXY_PATH);
                         Logger.Log("Place Holders downloaded Sucessfully");
                     }
                     catch (Exception e)
                     {
                         dlg.Closedialog();
-                        Logger.Log("ERROR: While Downloading Place Holders due to " + e.Message.ToString());
-                        MessageBox.Show("ERROR: Downloading file p " + e.Message.ToString());
+                        Logger.Log("ERROR: While Downloading Place Holders due to " + e.Message);
+                        MessageBox.Show("ERROR: Downloading file p " + e.Message);
                         return;
                     }
                     string xml_file_path = Path.ChangeExtension(file_path, ".xml");
@@ -363,14 +363,14 @@ namespace evdaVex
                     {
                         Logger.Log("XML Path : " + XML_Path);
                         Logger.Log("XML Destination Path : " + xml_file_path);
-                        API.DownloadFile(XML_Path, xml_file_path, PROXY_FOLDER);
+                        API.DownloadFile(XML_Path, xml_file_path, PROXY_PATH);
                         Logger.Log(Path.GetFileName(xml_file_path) + " downloaded Sucessfully");
                     }
                     catch (Exception e)
                     {
                         dlg.Closedialog();
-                        Logger.Log("ERROR: While Downloading file" + Path.GetFileName(xml_file_path) + e.Message.ToString());
-                        MessageBox.Show("ERROR: Downloading file x " + e.Message.ToString());
+                        Logger.Log("ERROR: While Downloading file" + Path.GetFileName(xml_file_path) + e.Message);
+                        MessageBox.Show("ERROR: Downloading file x " + e.Message);
                         return;
                     }
 
@@ -379,14 +379,14 @@ namespace evdaVex
                 {
                     Logger.Log("File Path : " + FileURlWithToken);
                     Logger.Log("File Destination Path : " + file_path);
-                    API.DownloadFile(FileURlWithToken, file_path, PROXY_FOLDER);
+                    API.DownloadFile(FileURlWithToken, file_path, PROXY_PATH);
                     Logger.Log(Path.GetFileName(file_path) + " downloaded Sucessfully");
                 }
                 catch (Exception e)
                 {
                     dlg.Closedialog();
-                    Logger.Log("ERROR: while Downloading file" + Path.GetFileName(file_path) + e.Message.ToString());
-                    MessageBox.Show("ERROR: Downloading file d " + e.Message.ToString());
+                    Logger.Log("ERROR: while Downloading file" + Path.GetFileName(file_path) + e.Message);
+                    MessageBox.Show("ERROR: Downloading file d " + e.Message);
                     return;
                 }
 
@@ -403,8 +403,8 @@ namespace evdaVex
                 catch (Exception e)
                 {
                     dlg.Closedialog();
-                    Logger.Log(e.Message.ToString());
-                    MessageBox.Show(e.Message.ToString(), MsgTitle);
+                    Logger.Log(e.Message);
+                    MessageBox.Show(e.Message, MsgTitle);
                     return;
                 }
                 
@@ -423,13 +423,13 @@ namespace evdaVex
                 catch (Exception e)
                 {
                     dlg.Closedialog();
-                    Logger.Log(e.Message.ToString());
-                    MessageBox.Show(e.Message.ToString(), MsgTitle);
+                    Logger.Log(e.Message);
+                    MessageBox.Show(e.Message, MsgTitle);
                     return;
                 }
                
                 // LaunchDoc returning false is treated as Word not being installed.
-                if (!doc_manager.LaunchDoc(file_path, responeString))
+                if (!doc_manager.LaunchDoc(file_path, placeholdersXml))
                 {
                     MessageBox.Show(MSG_NO_WORD, MsgTitle, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     Logger.Log("ERROR: " + MSG_NO_WORD);
@@ -472,8 +472,8 @@ namespace evdaVex
                 args2[1] = message;
                 args2[2] = "4000";
                 var processes = Process.GetProcessesByName("TrayIconAgent");
-                foreach (Process t in processes)
-                    t.Kill();
+                foreach (Process process in processes)
+                    process.Kill();
 
                 // Gives the killed agent a second to exit before the new one starts.
                 System.Threading.Thread.Sleep(1000);
@@ -482,8 +482,7 @@ namespace evdaVex
                     StartInfo =
                     {
                         FileName = Application.StartupPath + @"\TrayIconAgent.exe",
-                        Arguments = ("\"" + args2[0] + "\" \"" + args2[1] + "\" \"" + args2[2] + "\"") ??
-                                    ""
+                        Arguments = "\"" + args2[0] + "\" \"" + args2[1] + "\" \"" + args2[2] + "\""
                     }
                 };
                 p.Start();
@@ -520,17 +519,17 @@ namespace evdaVex
         {
             int endIndex = (arg.IndexOf(".doc", arg.LastIndexOf('/') + 1) + ".doc".Length);
             int startIndex = arg.LastIndexOf('/') + 1;
-            String sub = arg.Substring(arg.LastIndexOf('/') + 1, (endIndex - startIndex));
+            String fileName = arg.Substring(arg.LastIndexOf('/') + 1, (endIndex - startIndex));
 
-            string[] arr = sub.Split('_');
-            string token = "";
-            for (int i = 0; i < arr.Length - 1; i++)
+            string[] parts = fileName.Split('_');
+            string name = "";
+            for (int i = 0; i < parts.Length - 1; i++)
             {
-                token = token + arr[i] + "_";
+                name = name + parts[i] + "_";
             }
-            // Throws when the name has no underscore, because token is then empty.
-            token = token.Remove(token.Length - 1);
-            return escapeString(token) + "." + getExt(arr[arr.Length - 1]);
+            // Throws when the file name has no underscore, because name is then empty.
+            name = name.Remove(name.Length - 1);
+            return escapeString(name) + "." + getExt(parts[parts.Length - 1]);
         }
 
         /// <summary>
@@ -590,8 +589,7 @@ namespace evdaVex
                 values.Add("Status", "Already opened");
                 values.Add("IP", LocalIPAddress());
                 var url = string.Format(UPLOAD_URL, baseURL);
-                var response = client.UploadValues(url, "POST", values);
-                var responseString = Encoding.UTF8.GetString(response);
+                client.UploadValues(url, "POST", values);
             }
 
         }
@@ -606,9 +604,7 @@ namespace evdaVex
         /// </summary>
         public static byte[] GetPasswordBytes()
         {
-            byte[] passwordBytes = null;
-
-            passwordBytes = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+            byte[] passwordBytes = new byte[] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
 
             passwordBytes = SHA256.Create().ComputeHash(passwordBytes); //Doesn't hurt to hash again
             return passwordBytes;
