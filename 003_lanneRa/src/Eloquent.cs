@@ -8,10 +8,10 @@ namespace lanneRa
     class Eloquent
     {
         SQLiteConnection m_dbConnection;
-        private String DOCUMENT_PATH;
-        public Eloquent(String DOCUMENT_PATH)
+        private String DATABASE_PATH;
+        public Eloquent(String DATABASE_PATH)
         {
-            this.DOCUMENT_PATH = DOCUMENT_PATH;
+            this.DATABASE_PATH = DATABASE_PATH;
             createNewDatabase();
             
         }
@@ -53,9 +53,9 @@ namespace lanneRa
         {
             // The table is created only together with a new file; an existing file is opened as it
             // is.
-            if (!File.Exists(DOCUMENT_PATH))
+            if (!File.Exists(DATABASE_PATH))
             {
-                SQLiteConnection.CreateFile(DOCUMENT_PATH);
+                SQLiteConnection.CreateFile(DATABASE_PATH);
                 connectToDatabase();
                 createTable();
             }
@@ -65,7 +65,7 @@ namespace lanneRa
             // Every call replaces the field with a new open connection and closes the previous one.
             if (m_dbConnection != null)
                 m_dbConnection.Close();
-            m_dbConnection = new SQLiteConnection("Data Source=" + DOCUMENT_PATH + ";Version=3;");
+            m_dbConnection = new SQLiteConnection("Data Source=" + DATABASE_PATH + ";Version=3;");
             m_dbConnection.Open();
         }
         public void createTable()
@@ -78,8 +78,8 @@ namespace lanneRa
             connectToDatabase();
             // Creates the version table on first use, since createNewDatabase builds only
             // tbSettings; the check date defaults to the insert time.
-            SQLiteCommand sqlc2 = new SQLiteCommand("create table if not exists version_control (id INTEGER PRIMARY KEY, version_number, last_update_check_date datetime default current_timestamp)", m_dbConnection);
-            sqlc2.ExecuteNonQuery();
+            SQLiteCommand createTableCommand = new SQLiteCommand("create table if not exists version_control (id INTEGER PRIMARY KEY, version_number, last_update_check_date datetime default current_timestamp)", m_dbConnection);
+            createTableCommand.ExecuteNonQuery();
 
             SQLiteCommand sqlc = new SQLiteCommand("SELECT version_number FROM version_control", m_dbConnection);
             SQLiteDataReader reader = sqlc.ExecuteReader();
@@ -90,8 +90,8 @@ namespace lanneRa
             }
             if (version == "")
             {
-                SQLiteCommand sqlc1 = new SQLiteCommand("insert into version_control (version_number) values ( '1.0.0.0' ) ", m_dbConnection);
-                sqlc1.ExecuteNonQuery();
+                SQLiteCommand insertCommand = new SQLiteCommand("insert into version_control (version_number) values ( '1.0.0.0' ) ", m_dbConnection);
+                insertCommand.ExecuteNonQuery();
                 version = "1.0.0.0";
             }
             return version;
