@@ -33,9 +33,9 @@ namespace prinoRa.calnoLio
             fTPWebServerRequest.DownloadJsonFile();
             // A null result here, from an unreadable or malformed file, makes the next line throw
             // NullReferenceException.
-            var vmResult = fTPWebServerRequest.GeClientId();
+            var clientDetails = fTPWebServerRequest.GetClientDetails();
             Logging.Log("getClientSecret method - completed.", Logging.LogLevel.Info);
-            return vmResult.clientSecret;
+            return clientDetails.clientSecret;
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace prinoRa.calnoLio
 
         }
 
-        public static byte[] GetCetificateByteFromAzureVault()
+        public static byte[] GetCertificateBytesFromAzureVault()
         {
             // Set before the client is built, because GetToken reads it later during the request.
             CLIENTSECRET = getClientSecret();
@@ -107,7 +107,7 @@ namespace prinoRa.calnoLio
         /// Does not refresh CLIENTSECRET, so it depends on an earlier call to one of the other two
         /// methods having set it.
         /// </summary>
-        public static CertificateBundle GetCetificateFromAzureVault()
+        public static CertificateBundle GetCertificateFromAzureVault()
         {
             Logging.Log("GetCetificateFromAzureVault method - started.", Logging.LogLevel.Info);
             kvc = new KeyVaultClient(GetToken);

@@ -106,12 +106,11 @@ namespace prinoRa.calnoLio
             }
         }
 
-        public AzureClientDetails GeClientId()
+        public AzureClientDetails GetClientDetails()
         {
             // Returns null when the file is missing or cannot be parsed, because Deserialize
             // swallows the error.
-            var cientId = JsonReader.Deserialize<AzureClientDetails>(versionJsonFilePath);
-            return cientId;
+            return JsonReader.Deserialize<AzureClientDetails>(versionJsonFilePath);
         }
     }
 }

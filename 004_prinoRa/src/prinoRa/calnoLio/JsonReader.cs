@@ -19,8 +19,7 @@ namespace prinoRa.calnoLio
 			using (JsonTextReader reader = new JsonTextReader(r))
 			{
 				// The result is null when the file's root token is not a JSON object.
-				var o1 = JToken.ReadFrom(reader) as JObject;	
-				return o1;
+				return JToken.ReadFrom(reader) as JObject;
 			}
 		}
 
