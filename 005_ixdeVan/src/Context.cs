@@ -11,7 +11,7 @@ namespace ixdeVan
     {
         public Context()
         {
-            MainProgram syncIt = new MainProgram();
+            new MainProgram();
         }
     }
 }

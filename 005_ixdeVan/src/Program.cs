@@ -16,7 +16,7 @@ namespace ixdeVan
         {
             Logging.Log("iMed Doc Local Com Service started....", Logging.LogLevel.Info);
             // Reads the assembly GuidAttribute; GetValue(0) throws if the attribute is absent.
-            string appGuid = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString();
+            string appGuid = ((GuidAttribute)Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value;
             // Local\ scopes the mutex to the current session, so one copy per logged-on user
             // session.
             string mutexId = string.Format("Local\\{{{0}}}", appGuid);
