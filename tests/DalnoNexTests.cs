@@ -10,7 +10,7 @@ namespace tests
     public class DalnoNexTests
     {
         static readonly int port = Suite.StartServer(Suite.NewFolder());
-        static readonly string exe = Suite.Exe("002_dalnoNex", "dalnoNex.exe");
+        static readonly string exe = Suite.Exe("dalnoNex", "dalnoNex.exe");
         static readonly string labels = "http://localhost:" + port + "/plugin/temp/Labels_Doe_Jane_10000_7c4e1b";
 
         static string PrintLabels(string key)

@@ -11,7 +11,7 @@ namespace tests
     public class EvdaVexTests
     {
         static readonly int port = Suite.StartServer(Suite.NewFolder(), "jdoe", "s3cret");
-        static readonly string exe = Suite.Exe("006_evdaVex", "evdaVex.exe");
+        static readonly string exe = Suite.Exe("evdaVex", "evdaVex.exe");
         const string Document = "plugin/temp/Doe_Jane_10000_5f2a9c.doc";
 
         // The user's folder holds ".doc" in its name, as j.docherty's does.

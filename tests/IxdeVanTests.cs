@@ -9,7 +9,7 @@ namespace tests
     // ixdeVan.exe starts MainProgram, whose WebServer answers on the configured address.
     public class IxdeVanTests : IDisposable
     {
-        static readonly string exe = Suite.Exe("005_ixdeVan", "ixdeVan.exe");
+        static readonly string exe = Suite.Exe("ixdeVan", "ixdeVan.exe");
         static readonly string address = XDocument.Load(exe + ".config").Descendants("add").First(a => (string)a.Attribute("key") == "WebServerUrl").Attribute("value").Value;
         readonly Process service = Suite.Start(exe, Suite.NewFolder());
 

@@ -11,7 +11,7 @@ namespace tests
     {
         static readonly string server = Suite.NewFolder();
         static readonly int port = Suite.StartServer(server);
-        static readonly string exe = Suite.Exe("001_weltaFen", "weltaFen.exe");
+        static readonly string exe = Suite.Exe("weltaFen", "weltaFen.exe");
         static readonly string site = "http://localhost:" + port;
 
         static string[] Posted(string extension) =>
