@@ -778,9 +778,9 @@ namespace dalnoNex
             }
         }
 
-        public static string escapeString(string args)
+        public static string escapeString(string value)
         {
-            return args.Replace("'", "''");
+            return value.Replace("'", "''");
         }
     }
 }

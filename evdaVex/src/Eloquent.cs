@@ -111,9 +111,9 @@ namespace evdaVex
         /// Doubles single quotes; values are also bound as parameters, so stored paths carry the
         /// doubled quotes and lookups must escape the same way.
         /// </summary>
-        public string escapeString(string args)
+        public string escapeString(string value)
         {
-            return args.Replace("'", "''");
+            return value.Replace("'", "''");
         }
 
         /// <summary>

@@ -559,10 +559,10 @@ namespace evdaVex
             return sub[sub.Length - 1];
         }
 
-        public static string escapeString(string args)
+        public static string escapeString(string value)
         {
 
-            return args.Replace("'", "''");
+            return value.Replace("'", "''");
         }
 
         public static string getFileURlWithToken()

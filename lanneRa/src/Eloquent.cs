@@ -45,9 +45,9 @@ namespace lanneRa
             sqlc.Parameters.AddWithValue("@docName", docName);
             sqlc.ExecuteNonQuery();
         }
-        public String escapeString(String args)
+        public String escapeString(String value)
         {
-            return args.Replace("'", "''");
+            return value.Replace("'", "''");
         }
         public void createNewDatabase()
         {
